@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using RentalApp.Forms;
 
 /// <summary>
@@ -12,6 +13,31 @@ internal static class ApplicationConfiguration
         Application.SetCompatibleTextRenderingDefault(false);
         Application.SetHighDpiMode(HighDpiMode.SystemAware);
     }
+}
+
+/// <summary>
+/// The .NET Framework 4.8 Windows Forms that this program builds for has no DPI modes, so only the
+/// one that Initialize asks for is declared here.
+/// </summary>
+internal enum HighDpiMode
+{
+    SystemAware
+}
+
+internal static class ApplicationHighDpiExtensions
+{
+    extension(Application)
+    {
+        /// <summary>
+        /// On Windows the process becomes system-DPI-aware. Mono on X11 has no DPI modes, so
+        /// elsewhere nothing changes and false is returned.
+        /// </summary>
+        public static bool SetHighDpiMode(HighDpiMode mode) =>
+            Environment.OSVersion.Platform == PlatformID.Win32NT && SetProcessDPIAware();
+    }
+
+    [DllImport("user32.dll")]
+    private static extern bool SetProcessDPIAware();
 }
 
 namespace RentalApp

@@ -162,9 +162,9 @@ namespace RentalApp.Forms
         private void ShowLoginHistory()
         {
             // Newest entries come first, and an empty history shows an empty box.
-            var history = AppData.LoginHistory.OrderByDescending(h => h.time);
+            var history = AppData.LoginHistory.OrderByDescending(h => h.Timestamp);
             string msg = string.Join(Environment.NewLine, history.Select(h =>
-                $"{h.time:yyyy-MM-dd HH:mm:ss} | {h.login} | {(h.success ? "Успешно" : "Неуспешно")}"));
+                $"{h.Timestamp:yyyy-MM-dd HH:mm:ss} | {h.Login} | {(h.Success ? "Успешно" : "Неуспешно")}"));
             MessageBox.Show(msg, "История входа", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
