@@ -232,8 +232,10 @@ namespace RentalApp.Forms
                 for (int i = 0; i < _currentCaptcha.Length; i++)
                 {
                     GraphicsState state = g.Save();
-                    // Letters start at x = 8, 43, 78 with y = 20.
-                    g.TranslateTransform((float)(8 + i * 35), 20);
+                    // Letters start at x = 8, 43, 78 with y = 0: a 24 pt glyph's cell is nearly the
+                    // picture's 40-pixel height, so any lower start cuts the symbols off at the
+                    // bottom edge.
+                    g.TranslateTransform((float)(8 + i * 35), 0);
                     // The upper bound is exclusive, so each letter turns -25 to 24 degrees around
                     // its own origin.
                     g.RotateTransform((float)rnd.Next(-25, 25));
