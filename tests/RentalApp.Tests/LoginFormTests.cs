@@ -31,14 +31,12 @@ public sealed class LoginFormTests : IDisposable
         Call(form, "BtnLogin_Click", null, EventArgs.Empty);
     }
 
-    private static string Error(LoginForm form) => Field<Label>(form, "lblError").Text;
-
-    private static bool[] InputsEnabled(LoginForm form) =>
-        new[] { "txtLogin", "txtPassword", "btnLogin" }.Select(name => Field<Control>(form, name).Enabled).ToArray();
-
-    /// <summary>This test's own attempts, so attempts of other tests in the shared history don't count.</summary>
-    private List<(DateTime Timestamp, string Login, bool Success)> Attempts(string login) =>
-        AppData.LoginHistory.Where(h => h.Timestamp >= _start && h.Login == login).ToList();
+    /// <summary>
+    /// Whether this test's own attempts under the login succeeded, so attempts of other tests in the
+    /// shared history don't count.
+    /// </summary>
+    private IEnumerable<bool> Attempts(string login) =>
+        AppData.LoginHistory.Where(h => h.Timestamp >= _start && h.Login == login).Select(h => h.Success);
 
     private string? OpenedMainWindow() =>
         _windows.Opened.OfType<MainForm>().Select(m => Field<Label>(m, "lblFullName").Text).SingleOrDefault();
@@ -66,7 +64,7 @@ public sealed class LoginFormTests : IDisposable
         Field<Button>(form, "btnLogin").PerformClick();
 
         Assert.Equal("Морозов Кирилл Олегович", OpenedMainWindow());
-        Assert.Equal([true], Attempts("MOROZOV@Company.Example").Select(h => h.Success));
+        Assert.Equal([true], Attempts("MOROZOV@Company.Example"));
     }
 
     [Fact]
@@ -89,7 +87,7 @@ public sealed class LoginFormTests : IDisposable
         Submit(form, "sokolov@company.example", "wrong");
         Assert.Equal("Неверный логин или пароль.", Error(form));
         Assert.False(Field<PictureBox>(form, "picCaptcha").Visible);
-        Assert.Equal([false], Attempts("sokolov@company.example").Select(h => h.Success));
+        Assert.Equal([false], Attempts("sokolov@company.example"));
 
         Submit(form, "sokolov@company.example", "wrong");
         Assert.Equal("Неудачная авторизация. Введите captcha.", Error(form));
@@ -108,7 +106,7 @@ public sealed class LoginFormTests : IDisposable
         captcha.Text = "???";
         Submit(form, "VOLKOV@company.example", "PASSWORD_104");
         Assert.Equal("Неверная captcha. Доступ заблокирован на 10 сек.", Error(form));
-        Assert.Equal([false, false, false], Attempts("VOLKOV@company.example").Select(h => h.Success));
+        Assert.Equal([false, false, false], Attempts("VOLKOV@company.example"));
         // A wrong captcha is no failed sign-in of its own.
         Assert.Equal(2, Field<int>(form, "_failedAttempts"));
         Assert.Equal([false, false, false], InputsEnabled(form));

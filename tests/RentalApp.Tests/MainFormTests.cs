@@ -86,9 +86,8 @@ public sealed class MainFormTests : IDisposable
         }
         Assert.Equal(["Предупреждение", "Сеанс", "Вход"], _windows.Opened.Select(window => window.Text));
         var login = (LoginForm)_windows.Opened[2];
-        Assert.False(Field<TextBox>(login, "txtLogin").Enabled);
-        Assert.False(Field<Button>(login, "btnLogin").Enabled);
-        Assert.Equal("Вход заблокирован. Попробуйте позже.", Field<Label>(login, "lblError").Text);
+        Assert.Equal([false, false, false], InputsEnabled(login));
+        Assert.Equal("Вход заблокирован. Попробуйте позже.", Error(login));
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Reflection;
+using RentalApp.Forms;
 
 namespace RentalApp.Tests;
 
@@ -22,6 +23,12 @@ internal static class Ui
     /// <summary>Raises KeyDown as a key press in the box would.</summary>
     public static void PressKey(Control control, Keys key) =>
         typeof(Control).GetMethod("OnKeyDown", Private)!.Invoke(control, [new KeyEventArgs(key)]);
+
+    public static string Error(LoginForm form) => Field<Label>(form, "lblError").Text;
+
+    /// <summary>Whether the login box, the password box and «Войти» take input.</summary>
+    public static bool[] InputsEnabled(LoginForm form) =>
+        new[] { "txtLogin", "txtPassword", "btnLogin" }.Select(name => Field<Control>(form, name).Enabled).ToArray();
 
     /// <summary>The text of a message box; under Mono it is a form that keeps it in this field.</summary>
     public static string MessageText(Form box) => Field<string>(box, "msgbox_text");
