@@ -226,8 +226,8 @@ namespace RentalApp.Forms
             {
                 g.Clear(Color.White);
                 g.SmoothingMode = SmoothingMode.AntiAlias;
-                Font font = new Font("Arial", 24, FontStyle.Bold);
-                SolidBrush brush = new SolidBrush(Color.Black);
+                using Font font = new Font("Arial", 24, FontStyle.Bold);
+                using SolidBrush brush = new SolidBrush(Color.Black);
 
                 for (int i = 0; i < _currentCaptcha.Length; i++)
                 {
@@ -245,7 +245,7 @@ namespace RentalApp.Forms
                     g.Restore(state);
                 }
 
-                Pen noisePen = new Pen(Color.Gray, 1);
+                using Pen noisePen = new Pen(Color.Gray, 1);
                 for (int i = 0; i < 6; i++)
                 {
                     g.DrawLine(noisePen, rnd.Next(bmp.Width), rnd.Next(bmp.Height),
@@ -253,8 +253,9 @@ namespace RentalApp.Forms
                 }
 
                 // Two fixed diagonals cross the whole image in opposite directions.
-                g.DrawLine(new Pen(Color.DarkRed, 1.5f), 2, bmp.Height - 5, bmp.Width - 2, 5);
-                g.DrawLine(new Pen(Color.DarkBlue, 1), 2, 5, bmp.Width - 2, bmp.Height - 5);
+                using Pen redPen = new Pen(Color.DarkRed, 1.5f), bluePen = new Pen(Color.DarkBlue, 1);
+                g.DrawLine(redPen, 2, bmp.Height - 5, bmp.Width - 2, 5);
+                g.DrawLine(bluePen, 2, 5, bmp.Width - 2, bmp.Height - 5);
 
                 for (int i = 0; i < 30; i++)
                 {

@@ -177,6 +177,9 @@ namespace RentalApp.Forms
             _sessionTimer.Stop();
             var loginForm = new LoginForm();
             Hide();
+            // Freed here rather than at Close, which waits for the whole nested session; the photo
+            // file stays open while its image lives.
+            picEmployee.Image.Dispose();
             loginForm.ShowDialog();
             Close();
         }
