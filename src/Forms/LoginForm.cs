@@ -235,10 +235,10 @@ namespace RentalApp.Forms
                     // Letters start at x = 8, 43, 78 with y = 0: a 24 pt glyph's cell is nearly the
                     // picture's 40-pixel height, so any lower start cuts the symbols off at the
                     // bottom edge.
-                    g.TranslateTransform((float)(8 + i * 35), 0);
+                    g.TranslateTransform(8 + i * 35, 0);
                     // The upper bound is exclusive, so each letter turns -25 to 24 degrees around
                     // its own origin.
-                    g.RotateTransform((float)rnd.Next(-25, 25));
+                    g.RotateTransform(rnd.Next(-25, 25));
                     g.DrawString(_currentCaptcha[i].ToString(), font, brush, 0, 0);
                     // Restoring the state keeps each letter's translate and rotate from adding to
                     // the next.
